@@ -126,7 +126,7 @@ namespace KAcPrereWCF
 
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
-            var sql = string.IsNullOrEmpty(CommandText) ? "SELECT * FROM " + ProviderName : CommandText;
+            var sql = CommandText == "" ? "SELECT * FROM " + ProviderName : CommandText;
             var rows = Read(Command(sql, Params ?? new object[0]), Count);
             RecsOut = rows.Count;
             return string.Join("\n", rows);
