@@ -99,6 +99,14 @@ namespace KAcPrereWCF
                 return Enumerable.Range(0, reader.FieldCount).Select(reader.GetName).ToArray();
         }
 
+        /// <summary>
+        /// Selects from the provider's records whose first column equals the value.
+        /// </summary>
+        static SqliteCommand ByFirstColumn(string select, string ProviderName, object value)
+        {
+            return Command("SELECT " + select + " FROM " + ProviderName + " WHERE " + Columns(ProviderName)[0] + " = ?", value);
+        }
+
         #endregion
 
         #region IAppServer
@@ -134,7 +142,7 @@ namespace KAcPrereWCF
 
         public object AS_DataRequest(string ProviderName, object[] Data)
         {
-            return Convert.ToInt32(Command("SELECT COUNT(*) FROM " + ProviderName + " WHERE " + Columns(ProviderName)[0] + " = ?", Data[0]).ExecuteScalar());
+            return Convert.ToInt32(ByFirstColumn("COUNT(*)", ProviderName, Data[0]).ExecuteScalar());
         }
 
         public object AS_GetProviderNames()
@@ -149,7 +157,7 @@ namespace KAcPrereWCF
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
-            return string.Join("\n", Read(Command("SELECT * FROM " + ProviderName + " WHERE " + Columns(ProviderName)[0] + " = ?", Row)));
+            return string.Join("\n", Read(ByFirstColumn("*", ProviderName, Row)));
         }
 
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
