@@ -106,11 +106,9 @@ namespace KAcPrereBD
             }
             catch (TimeoutException et)
             {
+                // The server may already have applied the delta, so it is not sent again.
                 InicializaServer();
-                object result2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result2 == null)
-                    return DBNull.Value;
-                return result2;
+                throw new COMException(et.GetType().FullName + Message);
             }
 
             catch (Exception e)
@@ -617,12 +615,9 @@ namespace KAcPrereBD
             }
             catch (TimeoutException et)
             {
+                // The server may already have run the statement, so it is not run again.
                 InicializaServer();
-                object[] arrParam1 = (object[])pDataIN;
-                object[] objOut1;
-                int rpta1 = com.EjecutarSQL(arrParam1, out objOut1, out pStError);
-                pDataOUT = objOut1;
-                return rpta1;
+                throw new COMException(et.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

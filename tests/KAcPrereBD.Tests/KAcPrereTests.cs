@@ -2,6 +2,7 @@ using KAcPrereBD;
 using KAcPrereWCF;
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using Xunit;
@@ -73,6 +74,17 @@ namespace KAcPrereBD.Tests
             host = ServidorKAcPrere.Open(Port, User, password);
         }
 
+        /// <summary>
+        /// Makes the server slow: a view that takes seconds to read, and the current channel
+        /// timing out after half a second.
+        /// </summary>
+        void SlowServer()
+        {
+            Sql("CREATE VIEW IF NOT EXISTS LENTO AS WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 10000000) SELECT count(*) FROM c");
+            var channel = (IContextChannel)typeof(KAcPrere).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(acPrere);
+            channel.OperationTimeout = TimeSpan.FromSeconds(0.5);
+        }
+
         #region Jobs
 
         [Fact]
@@ -114,6 +126,11 @@ namespace KAcPrereBD.Tests
             Assert.Equal(DBNull.Value, acPrere.AS_ApplyUpdates("APLICAR", "1\tuno\n2\tdos", -1, out errors, ref owner));
             Assert.Equal(0, errors);
             Assert.Equal(new object[] { "1\tuno", "2\tdos" }, Sql("SELECT * FROM APLICAR"));
+            SlowServer();
+            Sql("CREATE TRIGGER APLICAR_LENTO AFTER INSERT ON APLICAR BEGIN SELECT * FROM LENTO; END");
+            var e = Assert.Throws<COMException>(() => acPrere.AS_ApplyUpdates("APLICAR", "3\ttres", -1, out errors, ref owner));
+            Assert.StartsWith("System.TimeoutException" + Inactividad, e.Message);
+            Assert.Equal(new object[] { "1" }, Sql("SELECT count(*) FROM APLICAR WHERE id = '3'"));
         }
 
         [Fact]
@@ -195,6 +212,11 @@ namespace KAcPrereBD.Tests
             Assert.Equal(new object[] { "3\tx" }, Sql("SELECT ? + 1, ?", 2, "x"));
             Assert.Equal(1, acPrere.EjecutarSQL(new object[] { "SELEC 1" }, out output, out error));
             Assert.Contains("syntax error", error);
+            Sql("CREATE TABLE UNA_VEZ (id)");
+            SlowServer();
+            var e = Assert.Throws<COMException>(() => acPrere.EjecutarSQL(new object[] { "INSERT INTO UNA_VEZ VALUES (1); SELECT * FROM LENTO" }, out output, out error));
+            Assert.StartsWith("System.TimeoutException  " + Inactividad, e.Message);
+            Assert.Equal(new object[] { "1" }, Sql("SELECT count(*) FROM UNA_VEZ"));
         }
 
         [Fact]
@@ -226,13 +248,9 @@ namespace KAcPrereBD.Tests
         public void DroppedSession_ReconnectsAndRetries()
         {
             Sql("CREATE TABLE RECONECTAR (id)");
-            int errors;
-            DropSession();
-            Assert.Equal(DBNull.Value, acPrere.AS_ApplyUpdates("RECONECTAR", "1", -1, out errors, ref owner));
+            Sql("INSERT INTO RECONECTAR VALUES (1)");
             DropSession();
             Assert.Equal("1", ReadProvider("RECONECTAR"));
-            DropSession();
-            Assert.Equal(new object[] { "1" }, Sql("SELECT * FROM RECONECTAR"));
         }
 
         [Fact]
