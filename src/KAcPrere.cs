@@ -58,12 +58,14 @@ namespace KAcPrereBD
 
         /// <summary>
         /// This keeps both values so a later reconnect can build the same channel again. Each call
-        /// replaces the channel and does not close the previous one.
+        /// aborts the previous channel and replaces it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             var ins = new KactusDiscovery.ServiceWrapper<ServiceReference.IKAcPrereWCF>(valueA, valueB);
             com = ins.Channel;
         }
