@@ -95,7 +95,7 @@ namespace KAcPrereBD
             {
                 throw new COMException(fe.Message);
             }
-            catch (CommunicationException comm)
+            catch (CommunicationException)
             {
                 // A reconnect is followed by a single retry that sits outside the try. A second
                 // failure therefore reaches the COM caller as the raw .NET exception rather than a
@@ -157,14 +157,14 @@ namespace KAcPrereBD
             {
                 throw new COMException(fe.Message);
             }
-            catch (CommunicationException comm)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object result1 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parameters, ref OwnerData);
                 Params = "";
                 return result1;
             }
-            catch (TimeoutException et)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object result2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parameters, ref OwnerData);
@@ -205,7 +205,7 @@ namespace KAcPrereBD
             {
                 throw new COMException(fe.Message);
             }
-            catch (CommunicationException comm)
+            catch (CommunicationException)
             {
                 // Only communication errors trigger a reconnect and retry here. A timeout goes
                 // straight back to the caller with the inactivity message.
@@ -240,7 +240,7 @@ namespace KAcPrereBD
             {
                 throw new COMException(fe.Message);
             }
-            catch (CommunicationException comm)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -269,7 +269,7 @@ namespace KAcPrereBD
             {
                 throw new COMException(fe.Message);
             }
-            catch (CommunicationException comm)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -299,7 +299,7 @@ namespace KAcPrereBD
             {
                 throw new COMException(fe.Message);
             }
-            catch (CommunicationException comm)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -603,7 +603,7 @@ namespace KAcPrereBD
             {
                 throw new COMException(fe.Message);
             }
-            catch (CommunicationException ce)
+            catch (CommunicationException)
             {
                 // The retry converts the input again and repeats the whole SQL call once. Because
                 // it sits outside the try, any error from the retry reaches the caller as the
