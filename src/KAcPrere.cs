@@ -136,7 +136,7 @@ namespace KAcPrereBD
             object[] parameters;
             // A single value becomes a one-element array. For example, Params = 5 is sent as {5},
             // and DBNull is sent as {""}.
-            if (Params is object[] && (!(Params is DBNull)))
+            if (Params is object[])
                 parameters = (object[])Params;
             else
             {
@@ -650,7 +650,7 @@ namespace KAcPrereBD
                     return;
                 }
 
-                ((ICommunicationObject)(IClientChannel)com).Close();
+                ((IClientChannel)com).Close();
             }
         }
         #endregion
