@@ -66,8 +66,7 @@ namespace KAcPrereBD
             g_valueB = valueB;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            var ins = new KactusDiscovery.ServiceWrapper<ServiceReference.IKAcPrereWCF>(valueA, valueB);
-            com = ins.Channel;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKAcPrereWCF>(valueA, valueB).Channel;
         }
 
 
@@ -197,9 +196,7 @@ namespace KAcPrereBD
 
             try
             {
-                object result = com.AS_DataRequest(ProviderName, parameters);
-
-                return result;
+                return com.AS_DataRequest(ProviderName, parameters);
             }
             catch (FaultException fe)
             {
@@ -539,8 +536,7 @@ namespace KAcPrereBD
             try
             {
                 object[] arrParam = (object[])pDataIN;
-                int rptaGenerarRMT = com.GenerarRMT(arrParam);
-                return rptaGenerarRMT;
+                return com.GenerarRMT(arrParam);
             }
             catch (FaultException fe)
             {
