@@ -27,8 +27,8 @@ namespace KAcPrereBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_port;
 
         /// <summary>
         /// Timeout and communication errors show this message instead of the WCF text. Some
@@ -51,7 +51,7 @@ namespace KAcPrereBD
         /// </summary>
         private void InicializaServer()
         {
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_server, this.g_port);
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
@@ -60,10 +60,12 @@ namespace KAcPrereBD
         /// This keeps both values so a later reconnect can build the same channel again. Each call
         /// aborts the previous channel and replaces it.
         /// </summary>
+        /// <param name="valueA">Host name of the application server.</param>
+        /// <param name="valueB">TCP port of the application server.</param>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = valueA;
+            g_port = valueB;
             if (com != null)
                 ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKAcPrereWCF>(valueA, valueB).Channel;
