@@ -74,7 +74,7 @@ namespace KAcPrereBD
 
         #endregion
 
-        #region Apply_Udpdate
+        #region Apply_Updates
         /// <summary>
         /// FaultException derives from CommunicationException, so its catch must stay first. If it
         /// moved down, server-side faults would cause a reconnect and a second apply.
@@ -352,7 +352,7 @@ namespace KAcPrereBD
 
         #endregion
 
-        #region IKAcPreBD Members
+        #region IKAcPrere Members
 
         #region ProgramLogin
         /// <summary>
@@ -367,9 +367,9 @@ namespace KAcPrereBD
                 // reported as a COMException.
                 g_data_in = p_data_in;
                 object[] pDataIn = (object[])p_data_in;
-                object[] out1;
-                int intResult = com.ProgramLogin(pDataIn, out out1, out p_txtError);
-                p_data_out = out1;
+                object[] objOut;
+                int intResult = com.ProgramLogin(pDataIn, out objOut, out p_txtError);
+                p_data_out = objOut;
                 return intResult;
 
             }
