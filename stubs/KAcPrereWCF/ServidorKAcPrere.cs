@@ -167,7 +167,7 @@ namespace KAcPrereWCF
 
         #endregion
 
-        #region IKAcPreBD
+        #region IKAcPrere
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
