@@ -416,9 +416,9 @@ namespace KAcPrereBD
 
             try
             {
-                object[] objParam;
-                int result = com.Generic(parameters, out objParam);
-                pDataOUT = objParam;
+                object[] objOut;
+                int result = com.Generic(parameters, out objOut);
+                pDataOUT = objOut;
                 return result;
             }
             catch (FaultException fe)
