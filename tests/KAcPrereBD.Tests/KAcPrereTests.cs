@@ -1,6 +1,6 @@
-using KAcPrereBD;
 using KAcPrereWCF;
 using System;
+using System.Data;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -85,6 +85,21 @@ namespace KAcPrereBD.Tests
             channel.OperationTimeout = TimeSpan.FromSeconds(0.5);
         }
 
+        /// <summary>
+        /// Counts a table's records in the stand-in's database, once the call that timed out has ended
+        /// there, without a call: Mono's server shares one encoder among sessions and can garble two
+        /// replies sent at once.
+        /// </summary>
+        long Count(string table)
+        {
+            var db = (IDbConnection)typeof(ServidorKAcPrere).GetField("db", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            using (var command = db.CreateCommand())
+            {
+                command.CommandText = "SELECT count(*) FROM " + table;
+                return (long)command.ExecuteScalar();
+            }
+        }
+
         #region Jobs
 
         [Fact]
@@ -130,7 +145,7 @@ namespace KAcPrereBD.Tests
             Sql("CREATE TRIGGER APLICAR_LENTO AFTER INSERT ON APLICAR BEGIN SELECT * FROM LENTO; END");
             var e = Assert.Throws<COMException>(() => acPrere.AS_ApplyUpdates("APLICAR", "3\ttres", -1, out errors, ref owner));
             Assert.StartsWith("System.TimeoutException" + Inactividad, e.Message);
-            Assert.Equal(new object[] { "1" }, Sql("SELECT count(*) FROM APLICAR WHERE id = '3'"));
+            Assert.Equal(3, Count("APLICAR"));
         }
 
         [Fact]
@@ -216,7 +231,7 @@ namespace KAcPrereBD.Tests
             SlowServer();
             var e = Assert.Throws<COMException>(() => acPrere.EjecutarSQL(new object[] { "INSERT INTO UNA_VEZ VALUES (1); SELECT * FROM LENTO" }, out output, out error));
             Assert.StartsWith("System.TimeoutException  " + Inactividad, e.Message);
-            Assert.Equal(new object[] { "1" }, Sql("SELECT count(*) FROM UNA_VEZ"));
+            Assert.Equal(1, Count("UNA_VEZ"));
         }
 
         [Fact]
